@@ -1060,10 +1060,10 @@ namespace AlriLin
         }
         #endregion
 
-        public string getSelectedItems(DataTable dtTmp, out bool isPhone)
+        public string getSelectedItems(DataTable dtTmp, out bool isMultipleSelection)
         {
             string strSelectedItems = "";
-            isPhone = true; ;
+            isMultipleSelection = (dtTmp.Rows.Count > 1);
             if (dtTmp.Rows.Count == 1)
             {
                 strSelectedItems = (string)dtTmp.Rows[0]["email"];
@@ -1077,7 +1077,6 @@ namespace AlriLin
                     {
                         strSelectedItems = m_EventWrapperManager.getContactId(strSelectedItems).ToString();
                     }
-                    isPhone = false;
                 }
             }
             else
@@ -1087,7 +1086,6 @@ namespace AlriLin
                     string drItem = (string)dr["email"];
                     if (drItem.IndexOf('@') > 0)
                     {
-                        isPhone = false;
                         if (strSelectedItems.Length > 0)
                         {
                             if (m_MELMEFENApi.usingLyncWrapper == true)
