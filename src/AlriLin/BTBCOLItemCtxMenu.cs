@@ -461,6 +461,7 @@ namespace AlriLin
         #endregion
 
         //Variables
+        private ThisAddIn m_thisAddinRef;
         private Office.IRibbonUI ribbon;
         /// <summary>
         /// Length of the cycle of IsVisible calls per selection capture.

@@ -20,6 +20,7 @@ namespace AlriLin
         /// for its m_IsUsingLyncWrapper flag.
         /// </summary>
         private MELMEFENEventWrapperManager m_refCntMgr;
+        private ThisAddIn m_thisAddinRef;
 
         public MELMEFENEventsWrapper(MELMEFENEventWrapperManager refCntMgr, ThisAddIn thisAddinRef)
         {

@@ -28,6 +28,7 @@ namespace AlriLin
 
         internal partial class MessageHandler : NativeWindow
         {
+            private ThisAddIn m_handerClass = null;
             public void setHandler(ThisAddIn tmpObj)
             {
                 m_handerClass = tmpObj;
@@ -65,6 +66,32 @@ namespace AlriLin
         private System.Timers.Timer m_startupCompleted = new System.Timers.Timer(3000);
 
         private static MelmefenAPIConnector m_MELMEFENApi = null;
+        internal Log m_Logger = null;
+        internal MELMEFENEventWrapperManager m_EventWrapperManager = null;
+        private BTBCOLItemCtxMenu m_itemCtxMenu = null;
+        internal bool m_bCtxMenuVisible = false;
+        private bool m_bStartUpCompleted = false;
+        private bool m_bChatEnabled = false;
+        private bool m_bVoipCallEnabled = false;
+        private bool m_bXsiCallEnabled = false;
+        private bool m_bVideoCallEnabled = false;
+        private const string m_constAddInGUID = "{BD58018E-E13F-47EE-9521-7C460EFAB834}";
+        // Outlook objects whose events the add-in handles, held so that the handlers stay hooked
+        private Explorer m_oCurrentExplorer = null;
+        private MAPIFolder m_oContactsFolder = null;
+        private Items m_oContactItems = null;
+
+        private const int WM_COPYDATA = 0x004A;
+        [StructLayout(LayoutKind.Sequential)]
+        private struct COPYDATASTRUCT
+        {
+            public IntPtr dwData;
+            public int cbData;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string lpData;
+        }
+        [DllImport("user32")]
+        private static extern bool IsWindow(IntPtr hWnd);
         List<string> m_currentSelectedPhoneNumberList = new List<string>();
 
 
@@ -76,7 +103,7 @@ namespace AlriLin
 
 
         private DataTable m_dtCurrentSelectedMELMEFENContacts = new DataTable();
-        string m_ProductName = "";
+        internal string m_ProductName = "";
         private DataTable dtCurrentSelectedObjects = new DataTable();
         public DataTable dtCur
         {
@@ -425,6 +452,34 @@ namespace AlriLin
             }
         }
         #region Initialize for first time
+
+        private void initAddIn()
+        {
+            m_Logger.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, this.GetType().Name, MethodBase.GetCurrentMethod().Name, "Enter");
+            m_dtCurrentSelectedMELMEFENContacts.Columns.Add("email", typeof(string));
+            m_dtCurrentSelectedMELMEFENContacts.PrimaryKey = new DataColumn[] { m_dtCurrentSelectedMELMEFENContacts.Columns["email"] };
+            dtCurrentSelectedObjects.Columns.Add("item", typeof(object));
+            messageHandler.setHandler(this);
+            try
+            {
+                m_oCurrentExplorer = this.Application.ActiveExplorer();
+                m_oCurrentExplorer.SelectionChange += new ExplorerEvents_10_SelectionChangeEventHandler(oCurrentExplorer_SelectionChange);
+                m_oCurrentExplorer.SelectionChange += new ExplorerEvents_10_SelectionChangeEventHandler(CurrentExplorer_SelectionEvent);
+                m_oCurrentExplorer.FolderSwitch += new ExplorerEvents_10_FolderSwitchEventHandler(CurrentExplorer_Event);
+                m_oContactsFolder = this.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts);
+                m_oContactItems = m_oContactsFolder.Items;
+                m_oContactItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(oContactItems_ItemAdd);
+                m_oContactItems.ItemChange += new ItemsEvents_ItemChangeEventHandler(oContactItems_ItemChange);
+                m_oContactItems.ItemRemove += new ItemsEvents_ItemRemoveEventHandler(oContactItems_ItemRemove);
+                m_oContactsFolder.BeforeItemMove += new MAPIFolderEvents_12_BeforeItemMoveEventHandler(oContactsFolder_BeforeItemMove);
+            }
+            catch (Exception ex)
+            {
+                m_Logger.logMsg(BTBCOLLogLevel.BTBCOL_ERROR, this.GetType().Name, MethodBase.GetCurrentMethod().Name, "Exception - " + ex.ToString());
+            }
+            m_startupCompleted.Elapsed += new ElapsedEventHandler(m_startupCompleted_Elapsed);
+            m_startupCompleted.Start();
+        }
 
         void m_startupCompleted_Elapsed(object source, ElapsedEventArgs e)
         {
