@@ -83,11 +83,12 @@ public sealed class CommunicatorRun : IDisposable
     public readonly int Port;
     public readonly CommunicatorServer Server;
     private readonly StringWriter m_output = new StringWriter();
+    private readonly string m_dir = Wait.TempDir();
 
     public CommunicatorRun(int port, string contacts)
     {
         Port = port;
-        string file = Path.Combine(Wait.TempDir(), "contacts.txt");
+        string file = Path.Combine(m_dir, "contacts.txt");
         File.WriteAllText(file, contacts);
         Server = new CommunicatorServer(port, file, m_output);
         Server.Start();
@@ -120,6 +121,7 @@ public sealed class CommunicatorRun : IDisposable
     public void Dispose()
     {
         Server.Stop();
+        Directory.Delete(m_dir, true);
     }
 }
 
@@ -221,5 +223,6 @@ public sealed class AddInSession : IDisposable
             m_host.Kill();
         }
         Communicator.Dispose();
+        Directory.Delete(Home, true);
     }
 }
