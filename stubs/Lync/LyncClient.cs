@@ -2,7 +2,7 @@
  * Stand-in for the Skype for Business (Lync 2013) client SDK, Microsoft.Lync.Model: only the types
  * and members MELMEFENLyncWrapper calls. The "client" is a text file named by the environment
  * variable LYNC_STANDIN_FILE: a line "state=SignedIn" (or another ClientState name) and one line
- * per contact, "uri|email|display name". No file means no client running. The file is watched,
+ * per contact, "uri|email" (a "|name" after it is for the reader). No file means no client running. The file is watched,
  * so rewriting it while running changes the state and raises StateChanged.
  */
 using System;
@@ -24,7 +24,6 @@ namespace Microsoft.Lync.Model
 
     public enum ContactInformationType
     {
-        DisplayName,
         PrimaryEmailAddress
     }
 
@@ -60,8 +59,6 @@ namespace Microsoft.Lync.Model
     public class Group : IEnumerable<Contact>
     {
         internal List<Contact> m_contacts = new List<Contact>();
-
-        public string Name { get; internal set; }
 
         public IEnumerator<Contact> GetEnumerator()
         {
@@ -141,7 +138,7 @@ namespace Microsoft.Lync.Model
         private void load()
         {
             ClientState state = ClientState.Invalid;
-            Group group = new Group { Name = "Contacts" };
+            Group group = new Group();
             foreach (string strLine in File.ReadAllLines(m_strFile))
             {
                 if (strLine.StartsWith("state="))
@@ -150,13 +147,12 @@ namespace Microsoft.Lync.Model
                     continue;
                 }
                 string[] fields = strLine.Split('|');
-                if (fields.Length < 3)
+                if (fields.Length < 2)
                 {
                     continue;
                 }
                 Contact contact = new Contact(fields[0].Trim());
                 contact.m_information[ContactInformationType.PrimaryEmailAddress] = fields[1].Trim();
-                contact.m_information[ContactInformationType.DisplayName] = fields[2].Trim();
                 group.m_contacts.Add(contact);
             }
             ContactManager = new ContactManager();
