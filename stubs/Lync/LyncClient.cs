@@ -2,8 +2,9 @@
  * Stand-in for the Skype for Business (Lync 2013) client SDK, Microsoft.Lync.Model: only the types
  * and members MELMEFENLyncWrapper calls. The "client" is a text file named by the environment
  * variable LYNC_STANDIN_FILE: a line "state=SignedIn" (or another ClientState name) and one line
- * per contact, "uri|email" (a "|name" after it is for the reader). No file means no client running. The file is watched,
- * so rewriting it while running changes the state and raises StateChanged.
+ * per contact, "uri|email" (a "|name" after it is for the reader). No file means no client
+ * running. The file is watched, so rewriting it while running changes the state and raises
+ * StateChanged.
  */
 using System;
 using System.Collections;
