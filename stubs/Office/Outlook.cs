@@ -229,7 +229,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string BinaryToString(object Value)
         {
-            return Value == null ? "" : System.BitConverter.ToString((byte[])Value).Replace("-", "");
+            return "";
         }
     }
 
