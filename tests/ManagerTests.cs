@@ -40,6 +40,14 @@ public class ManagerTests
         manager.RemoveContact(9);
         manager.RemoveContact(42);
         Assert.Equal(0, manager.getCommunicationCapabilities("a@x"));
+
+        // A contact re-added with new addresses is no longer found by its old ones.
+        manager.AddContactFromCommunicator(5, contact("5", "old@x", "old@im", "13"), 13);
+        manager.AddContactFromCommunicator(5, contact("5", "new@x", "new@im", "13"), 13);
+        Assert.Equal(-1, manager.getContactId("old@x"));
+        Assert.Equal(5, manager.getContactId("new@im"));
+        manager.RemoveContact(5);
+        Assert.Equal(0, manager.getCommunicationCapabilities("old@im"));
     }
 
     [Fact]

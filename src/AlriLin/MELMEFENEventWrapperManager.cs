@@ -38,13 +38,13 @@ namespace AlriLin
         /// Re-adding an existing id replaces its stored properties. A non-empty Email or Jid is
         /// pointed at this id, overwriting any other contact that had the same address; empty
         /// values are not indexed. For example, contact 7 with Email "a@x" and Jid "" can be found
-        /// by "A@X" but has no Jid entry.
+        /// by "A@X" but has no Jid entry. Re-adding first drops the id's old index entries.
         /// </summary>
         public void AddContactFromCommunicator(int contactId, Dictionary<string, string> props, int communicationCapabilities)
         {            
             if (m_ContactCollection.ContainsKey(contactId))
             {
-                m_ContactCollection.Remove(contactId);
+                RemoveContact(contactId);
             }
             m_ContactCollection.Add(contactId, props);
 
@@ -67,18 +67,19 @@ namespace AlriLin
         }
         /// <summary>
         /// Uses the stored properties to find which index entries to remove, so they are read
-        /// before the contact itself is dropped. An unknown id does nothing.
+        /// before the contact itself is dropped; an entry that another contact has taken over stays.
+        /// An unknown id does nothing.
         /// </summary>
         public void RemoveContact(int contactId)
         {
             if (m_ContactCollection.ContainsKey(contactId) == true)
             {
                 Dictionary<string, string> props = m_ContactCollection[contactId];
-                if (m_jidToID.ContainsKey(props["Jid"]) == true)
+                if ((m_jidToID.ContainsKey(props["Jid"]) == true) && (m_jidToID[props["Jid"]] == contactId))
                 {
                     m_jidToID.Remove(props["Jid"]);
                 }
-                if (m_EmailIdToContactID.ContainsKey(props["Email"]) == true)
+                if ((m_EmailIdToContactID.ContainsKey(props["Email"]) == true) && (m_EmailIdToContactID[props["Email"]] == contactId))
                 {
                     m_EmailIdToContactID.Remove(props["Email"]);
                 }
