@@ -98,7 +98,7 @@ namespace AlriLin
         // outlook app memebers
         string m_addinRegRoot = string.Empty;
         static string m_strOutlookVersion = "";
-        Dictionary<string, ContactItem> m_OutlookContactsCache = new Dictionary<string, ContactItem>();
+        Dictionary<string, ContactItem> m_OutlookContactsCache = new Dictionary<string, ContactItem>(StringComparer.OrdinalIgnoreCase);
         string m_oContactItemDeleted = "";
 
 
@@ -1101,9 +1101,9 @@ namespace AlriLin
                     " ,Email2: " + foundItem.Email2Address +
                     " ,Email3: " + foundItem.Email3Address
                     );
-                if (updateEmailInCache(foundItem, foundItem.Email1Address) ||
-                updateEmailInCache(foundItem, foundItem.Email2Address) ||
-                updateEmailInCache(foundItem, foundItem.Email3Address) ||
+                if (updateEmailInCache(foundItem, foundItem.Email1Address) |
+                updateEmailInCache(foundItem, foundItem.Email2Address) |
+                updateEmailInCache(foundItem, foundItem.Email3Address) |
                 updateEmailInCache(foundItem, foundItem.IMAddress))
                 {
                     m_Logger.logMsg(BTBCOLLogLevel.BTBCOL_DEBUG, this.GetType().Name, MethodBase.GetCurrentMethod().Name, "Contact added in cache with, Email1: " + foundItem.Email1Address +
