@@ -44,7 +44,7 @@ namespace AlriLin
                             COPYDATASTRUCT mystr = (COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(COPYDATASTRUCT));
                             string strWParam = mystr.lpData;
                             m_handerClass.m_Logger.logMsg(BTBCOLLogLevel.BTBCOL_TRACE, this.GetType().Name, MethodBase.GetCurrentMethod().Name, "WndProc received : " + strWParam);
-                            if (strWParam.Contains("@"))
+                            if ((strWParam != null) && strWParam.Contains("@"))
                             {
                                 m_handerClass.callContactNumberFromMailId(strWParam);
                             }
