@@ -276,6 +276,7 @@ namespace AlriLin
                 if (rk4 != null)
                 {
                     m_ProductName = rk4.GetValue("LyncName", "").ToString();
+                    rk4.Close();
                 }
                 if ((rk4 == null) || (m_ProductName.Trim().Length == 0))
                 {
@@ -283,6 +284,7 @@ namespace AlriLin
                     if (rk4 != null)
                     {
                         m_ProductName = rk4.GetValue("LyncName", "").ToString();
+                        rk4.Close();
                     }
                 }
                 if (m_ProductName.Trim().Length == 0)
