@@ -1168,6 +1168,10 @@ namespace AlriLin
                     }
                     else
                     {
+                        if ((strSelectedItems.Length > 0) && (strSelectedItems.EndsWith(", ") == false))
+                        {
+                            strSelectedItems += ",";
+                        }
                         strSelectedItems += drItem + ", ";
                     }
                 }
