@@ -44,6 +44,7 @@ public class AddInEventTests
             Assert.Contains("\"Business: +1 555 0199\"", addIn.Run("change 1 BusinessTelephoneNumber=+1 555 0199", "select 1", "rightclick"));
             Assert.Contains("\"Business: +1 555 0199\"", addIn.Run("change 1 Email2Address=alice.home@example.com", "folder inbox", "select 5", "rightclick"));
             Assert.DoesNotContain("Business:", addIn.Run("move 1 deleted", "select 1", "rightclick"));
+            Assert.DoesNotContain("Business:", addIn.Run("select 5", "rightclick"));
             Assert.Contains("\"Car: +1 555 0900\"", addIn.Run("add contact|Alice Again|alice@example.com|SMTP||Car=+1 555 0900", "select 1", "rightclick"));
         }
     }

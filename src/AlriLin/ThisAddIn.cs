@@ -312,7 +312,14 @@ namespace AlriLin
                 if (m_OutlookContactsCache.ContainsKey(m_oContactItemDeleted))
                 {
                     m_Logger.logMsg(BTBCOLLogLevel.BTBCOL_DEBUG, this.GetType().Name, MethodBase.GetCurrentMethod().Name, m_oContactItemDeleted);
-                    m_OutlookContactsCache.Remove(m_oContactItemDeleted);
+                    ContactItem oDeletedContact = m_OutlookContactsCache[m_oContactItemDeleted];
+                    foreach (string strAddress in new List<string>(m_OutlookContactsCache.Keys))
+                    {
+                        if (m_OutlookContactsCache[strAddress] == oDeletedContact)
+                        {
+                            m_OutlookContactsCache.Remove(strAddress);
+                        }
+                    }
                     m_oContactItemDeleted = "";
                 }
 
