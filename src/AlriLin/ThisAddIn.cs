@@ -792,8 +792,8 @@ namespace AlriLin
             {
                 const string PR_EMS_AB_PROXY_ADDRESSES_A = "http://schemas.microsoft.com/mapi/id/{00062004-0000-0000-C000-000000000046}/80850102";
                 PropertyAccessor olPropAccess = contactItem.PropertyAccessor;
-                Object igethres = olPropAccess.GetProperty(PR_EMS_AB_PROXY_ADDRESSES_A);
-                String strBinaryemail = olPropAccess.BinaryToString(igethres);
+                Object oProxyAddresses = olPropAccess.GetProperty(PR_EMS_AB_PROXY_ADDRESSES_A);
+                String strBinaryemail = olPropAccess.BinaryToString(oProxyAddresses);
                 Microsoft.Office.Interop.Outlook.Recipient olRecip = contactItem.Application.Session.GetRecipientFromID(strBinaryemail);
                 if (olRecip != null)
                 {
