@@ -271,7 +271,7 @@ namespace AlriLin
         /// </summary>
         public bool SubMenu_CallEnable(Office.IRibbonControl control)
         {
-            return (m_thisAddinRef.MELMEFENApi.usingLyncWrapper == false) ? m_thisAddinRef.bVoipCall : m_bSubMenuVoipCallEnabled; ;
+            return (m_thisAddinRef.MELMEFENApi.usingLyncWrapper == false) ? m_thisAddinRef.bVoipCall : m_bSubMenuVoipCallEnabled;
         }
         public bool SubMenu_CallFromPhoneEnable(Office.IRibbonControl control)
         {
